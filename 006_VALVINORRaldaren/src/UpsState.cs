@@ -130,7 +130,7 @@ namespace VALVINOR.Raldaren
                 sbyte temperature = 0;
                 // The sentinel sbyte.MinValue (-128) is read as "no temperature available" rather
                 // than as a real reading, so a genuine -128 degrees could never be shown.
-                if (!NativeMethods.RaldarenGetTemperature(TemperatureValue.UpsBattery, ref temperature))
+                if (!NativeMethods.RaldarenGetTemperature(TemperatureValue.UpsBattery, out temperature))
                 {
                     Console.WriteLine(string.Format("ERROR: can't get temperature (error {0})", Marshal.GetLastWin32Error()));
                 }

@@ -64,7 +64,7 @@ namespace Keys
                 Console.WriteLine("Key configuration state: {0}", valid ? "valid" : "invalid");
             }
 
-            bool locked;
+            bool locked = false;
             byte keySwitches, layerNo;
             KeyLayerMode keyLayerMode;
 
@@ -126,7 +126,7 @@ namespace Keys
             // lock state
             //
 
-            if (NativeMethods.RaldarenIsPanelLocked(out locked))
+            if (NativeMethods.RaldarenIsPanelLocked(ref locked))
             {
                 // This reports the lock state from before the panel is locked below.
                 Console.WriteLine("Panel {0} {1}", panelNo, locked ? "locked" : "unlocked");

@@ -73,7 +73,7 @@ namespace VALVINOR.Raldaren
                 byte[] ledMatrix = Enumerable.Repeat(matrixValue, 32).ToArray();
 
                 // Get selected layer
-                if (!NativeMethods.RaldarenGetKeyLayer(ref layerIndex))
+                if (!NativeMethods.RaldarenGetKeyLayer(out layerIndex))
                 {
                     Console.WriteLine("ERROR: Can't get LED layer of panel {0} (error {1})",
                         panelIndex, Marshal.GetLastWin32Error());

@@ -111,10 +111,10 @@ namespace VALVINOR.Raldaren
 
         static int Main(string[] args)
         {
-            bool ok;
+            bool ok = false;
 
             // Check if UPS is present before doing anything
-            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.RaldarenConfigupsIntegrated, out ok) || !ok)
+            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.RaldarenConfigupsIntegrated, ref ok) || !ok)
             {
                 Console.WriteLine("UPS does not exist");
                 return 1;

@@ -16,14 +16,14 @@ namespace VALVINOR.Raldaren
             var moduleNumbers = Enum.GetValues(typeof(ModuleNumber));
             foreach(ModuleNumber moduleNumber in moduleNumbers)
             {
-                if (!NativeMethods.RaldarenGetModuleName(moduleNumber, ref name))
+                if (!NativeMethods.RaldarenGetModuleName(moduleNumber, out name))
                 {
                     // A failed name lookup replaces the buffer with a shorter string, so later
                     // calls receive that string by ref in place of the 256-character one.
                     name = string.Format("Module {0}", (byte)moduleNumber);
                 }
 
-                if(NativeMethods.RaldarenGetModuleFirmwareValue(ModuleFirmwareValue.FPGA_VERSION, moduleNumber, 0, ref fpgaVersion))
+                if(NativeMethods.RaldarenGetModuleFirmwareValue(ModuleFirmwareValue.FPGA_VERSION, moduleNumber, 0, out fpgaVersion))
                 {
                     Console.WriteLine("{0} FPGA version: {1}", name, fpgaVersion);
                 }
@@ -45,7 +45,7 @@ namespace VALVINOR.Raldaren
 
                     foreach (PanelModuleNumber moduleNumber in panelModuleNumbers)
                     {
-                        if (!NativeMethods.RaldarenGetPanelModuleName(panelNumber, moduleNumber, ref name))
+                        if (!NativeMethods.RaldarenGetPanelModuleName(panelNumber, moduleNumber, out name))
                         {
                             name = string.Format("Panel {0} module {1}", panelNumber, (byte)moduleNumber);
                         }

@@ -23,9 +23,9 @@ namespace VALVINOR.Raldaren
                 Console.WriteLine(String.Format("ERROR: Can't get battery voltage (error {0})",
                                                 Marshal.GetLastWin32Error()));
 
-            CmosBatteryState batState;
+            CmosBatteryState batState = default(CmosBatteryState);
             // The out value prints as its CmosBatteryState enum name.
-            if (NativeMethods.RaldarenGetHardwareValue(HardwareValue.CMOSBattery, out batState))
+            if (NativeMethods.RaldarenGetHardwareValue(HardwareValue.CMOSBattery, ref batState))
                 Console.WriteLine(String.Format("Battery state: {0}", batState));
             else
                 Console.WriteLine("ERROR: {0} can't get battery state", Marshal.GetLastWin32Error());
