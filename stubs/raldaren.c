@@ -11,6 +11,7 @@
  * "Raldaren" and Get/Set/Is/Are, then each numeric argument in call order, joined with dots. While
  * panel n is selected, "P<n>.<key>" is looked at before "<key>". A set is written back to the file
  * at once. Errors reach the caller through errno: 2 with no device file, 50 for a missing key.
+ * A download stores its bytes as type x also where the key holds an e value.
  *
  * Build: gcc -shared -fPIC -o stubs/libRaldaren.so stubs/raldaren.c
  */
@@ -345,17 +346,25 @@ int RaldarenUploadFile(const char *file, int type, TransferCallback callback, vo
     return 1;
 }
 
-/* Stores the bytes of file in the device as type. */
+/* Stores the bytes of file in the device as type, as x bytes also where it held an e value. */
 int RaldarenDownloadFile(const char *file, int type, TransferCallback callback, void *lParam)
 {
     unsigned char bytes[4096];
+    char *kind;
+    const char *value;
     size_t n;
+    int at, error;
     FILE *f = fopen(file, "rb");
 
     if (f == NULL)
         return fail(errno);
     n = fread(bytes, 1, sizeof bytes, f);
     fclose(f);
+    error = lookup(key("File.%d", type), &at, &kind, &value);
+    if (error && error != ENOENT && error != MISSING) {
+        *kind = 'x';
+        save();
+    }
     if (!set_bytes(key("File.%d", type), bytes, n))
         return 0;
     callback(100, lParam);

@@ -210,8 +210,10 @@ expect 'Display stops on an equalizer error' 1 "ERROR: can't get display equaliz
 device 's/^P0.KeyCount c 64/P0.KeyCount c 0/'; run Keys '0\n'
 expect 'Keys ends on a panel without keys' 0 'Key count of panel 0: 0' 'Key layer mode: Toggle'
 device 's/^File.0 x .*/File.0 e 13/'; run UpsUset '100\n'
-expect 'UpsUset starts from 180 s with no settings stored' 1 'Low battery shutdown time: 180 sec' \
-    "ERROR: Can't download UPS user settings (error 13)"
+expect 'UpsUset starts from 180 s with no settings stored' 0 'Low battery shutdown time: 180 sec' 'Percent: 100'
+stored 'UpsUset stores the default record with the new time' 'File.0 x 01 00 00 00 64 00 00 00'
+run UpsUset '20\n'
+expect 'UpsUset then reads back the new time' 0 'Low battery shutdown time: 100 sec'
 device 's/^File.0 x .*/File.0 e 5/'; run UpsUset '100\n'
 expect 'UpsUset stops on another upload error' 1 "ERROR: Can't upload UPS user settings (error 5)" \
     "ERROR: Can't get UPS correction values"

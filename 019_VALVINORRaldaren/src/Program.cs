@@ -8,8 +8,8 @@ namespace VALVINOR.Raldaren
     {
         static int Main(string[] args)
         {
-            // The name and version strings are passed by ref to native calls, so each is
-            // pre-filled with NUL characters to give a buffer of fixed length, 256 and 5.
+            // Names come back through out; the panel calls take the version by ref, so it is
+            // pre-filled with NUL characters to give a buffer of fixed length 5.
             var name = new string('\0', 256);
             var fpgaVersion = new string('\0', 5);
 
@@ -18,8 +18,6 @@ namespace VALVINOR.Raldaren
             {
                 if (!NativeMethods.RaldarenGetModuleName(moduleNumber, out name))
                 {
-                    // A failed name lookup replaces the buffer with a shorter string, so later
-                    // calls receive that string by ref in place of the 256-character one.
                     name = string.Format("Module {0}", (byte)moduleNumber);
                 }
 

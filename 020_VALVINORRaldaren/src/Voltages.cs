@@ -24,7 +24,7 @@ namespace VALVINOR.Raldaren
                                                 Marshal.GetLastWin32Error()));
 
             CmosBatteryState batState = default(CmosBatteryState);
-            // The out value prints as its CmosBatteryState enum name.
+            // The value passed by ref prints as its CmosBatteryState enum name.
             if (NativeMethods.RaldarenGetHardwareValue(HardwareValue.CMOSBattery, ref batState))
                 Console.WriteLine(String.Format("Battery state: {0}", batState));
             else
