@@ -49,7 +49,7 @@ namespace VALVINOR.Raldaren
             {
                 // Field order here must match the write order in SetUpsUserSettings, or values
                 // land in the wrong fields when written back.
-                BinaryReader reader = new BinaryReader(new FileStream("UpsUset.bin", FileMode.Open));
+                using BinaryReader reader = new BinaryReader(new FileStream("UpsUset.bin", FileMode.Open));
                 settings.ok = reader.ReadByte();
                 settings.special = reader.ReadByte();
                 settings.counter = reader.ReadUInt16();
@@ -59,9 +59,11 @@ namespace VALVINOR.Raldaren
             }
             catch (Exception e)
             {
-                // A read failure is only reported; the method still returns true, with whatever
-                // fields were read before the error.
+                // A read failure is reported and the method returns false, so that no partly read
+                // settings are written back.
                 Console.WriteLine(string.Format("ERROR: Can't read file. {0}", e.Message));
+                File.Delete("UpsUset.bin");
+                return false;
             }
             // The temporary file is removed on every path that reaches here.
             File.Delete("UpsUset.bin");
@@ -76,7 +78,7 @@ namespace VALVINOR.Raldaren
         {
             try
             {
-                BinaryWriter writer = new BinaryWriter(new FileStream("UpsUset.bin", FileMode.Create));
+                using BinaryWriter writer = new BinaryWriter(new FileStream("UpsUset.bin", FileMode.Create));
                 writer.Write(settings.ok);
                 writer.Write(settings.special);
                 writer.Write(settings.counter);
