@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using VALVINOR.Raldaren.Interop;
 
 namespace VALVINOR.Raldaren
 {
@@ -10,7 +11,7 @@ namespace VALVINOR.Raldaren
             var error = 0;
 
             var if1RelayValue = default(bool);
-            if (VALVINOR.Raldaren.Interop.NativeMethods.RaldarenGetModuleHardwareValue(VALVINOR.Raldaren.Interop.ModuleHardwareValue.Relais, VALVINOR.Raldaren.Interop.ModuleNumber.If1, 0, ref if1RelayValue)) {
+            if (NativeMethods.RaldarenGetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If1, 0, ref if1RelayValue)) {
                 Console.WriteLine("Relay state IF1: " + (if1RelayValue ? "True" : "False"));
                 // error is set on a successful read, so it means "at least one relay read"; it
                 // stays 0 only when both reads fail.
@@ -22,7 +23,7 @@ namespace VALVINOR.Raldaren
             }
 
             var if2RelayValue = default(bool);
-            if (VALVINOR.Raldaren.Interop.NativeMethods.RaldarenGetModuleHardwareValue(VALVINOR.Raldaren.Interop.ModuleHardwareValue.Relais, VALVINOR.Raldaren.Interop.ModuleNumber.If2, 0, ref if2RelayValue)) {
+            if (NativeMethods.RaldarenGetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If2, 0, ref if2RelayValue)) {
                 Console.WriteLine("Relay state IF2: " + (if2RelayValue ? "True" : "False"));
                 error = 1;
             } else {
@@ -38,24 +39,24 @@ namespace VALVINOR.Raldaren
             // Now toggle the relays as long as the user wants...
             Console.WriteLine("Press return to toggle the relay - quit with 'q'...");
             // ReadKey(true) hides the key; any key except Q toggles, not just return.
-            while (Console.ReadKey(true).Key != System.ConsoleKey.Q) {
+            while (Console.ReadKey(true).Key != ConsoleKey.Q) {
                 // When a read failed, the value stays false and the first toggle drives the relay
                 // true.
                 if1RelayValue = !if1RelayValue;
-                if (!VALVINOR.Raldaren.Interop.NativeMethods.RaldarenSetModuleHardwareValue(VALVINOR.Raldaren.Interop.ModuleHardwareValue.Relais, VALVINOR.Raldaren.Interop.ModuleNumber.If1, 0, if1RelayValue)) {
+                if (!NativeMethods.RaldarenSetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If1, 0, if1RelayValue)) {
                     Console.WriteLine("ERROR: can't set IF1 relay state (error {0})", Marshal.GetLastWin32Error());
                 }
                 // Reading back overwrites the local value with the actual relay state, so the next
                 // toggle starts from the hardware, even if the set failed.
-                if (VALVINOR.Raldaren.Interop.NativeMethods.RaldarenGetModuleHardwareValue(VALVINOR.Raldaren.Interop.ModuleHardwareValue.Relais, VALVINOR.Raldaren.Interop.ModuleNumber.If1, 0, ref if1RelayValue)) {
+                if (NativeMethods.RaldarenGetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If1, 0, ref if1RelayValue)) {
                     Console.WriteLine("Relay state IF1: " + (if1RelayValue ? "True" : "False"));
                 }
 
                 if2RelayValue = !if2RelayValue;
-                if (!VALVINOR.Raldaren.Interop.NativeMethods.RaldarenSetModuleHardwareValue(VALVINOR.Raldaren.Interop.ModuleHardwareValue.Relais, VALVINOR.Raldaren.Interop.ModuleNumber.If2, 0, if2RelayValue)) {
+                if (!NativeMethods.RaldarenSetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If2, 0, if2RelayValue)) {
                     Console.WriteLine("ERROR: can't set IF2 relay state (error {0})", Marshal.GetLastWin32Error());
                 }
-                if (VALVINOR.Raldaren.Interop.NativeMethods.RaldarenGetModuleHardwareValue(VALVINOR.Raldaren.Interop.ModuleHardwareValue.Relais, VALVINOR.Raldaren.Interop.ModuleNumber.If2, 0, ref if2RelayValue)) {
+                if (NativeMethods.RaldarenGetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If2, 0, ref if2RelayValue)) {
                     Console.WriteLine("Relay state IF2: " + (if2RelayValue ? "True" : "False"));
                 }
             }

@@ -1,5 +1,4 @@
 using System;
-using VALVINOR.Raldaren;
 using VALVINOR.Raldaren.Interop;
 
 namespace VALVINOR.Raldaren
@@ -29,9 +28,9 @@ namespace VALVINOR.Raldaren
                     // index (0 power-on, 1 backlight, 2 UPS battery); a module is printed only
                     // when the Reset call succeeds.
                     if (NativeMethods.RaldarenGetModuleStatisticsValue(ModuleStatisticsValue.Event, mn, 0, out value2))
-                        System.Console.WriteLine(string.Format("{0} power-on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
+                        Console.WriteLine(string.Format("{0} power-on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
                     else
-                        System.Console.WriteLine(string.Format("{0} power-on: {1:0.00} hours", moduleName, value));
+                        Console.WriteLine(string.Format("{0} power-on: {1:0.00} hours", moduleName, value));
                 }
 
                 // module backlight
@@ -41,7 +40,7 @@ namespace VALVINOR.Raldaren
                     // Unlike power-on, backlight hours are printed only when the cycle count is
                     // also available.
                     if (NativeMethods.RaldarenGetModuleStatisticsValue(ModuleStatisticsValue.Event, mn, 1, out value2))
-                        System.Console.WriteLine(string.Format("{0} backlight on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
+                        Console.WriteLine(string.Format("{0} backlight on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
                 }
 
                 // UPS module on-battery
@@ -49,7 +48,7 @@ namespace VALVINOR.Raldaren
                 {
                     uint value2;
                     if (NativeMethods.RaldarenGetModuleStatisticsValue(ModuleStatisticsValue.Event, mn, 2, out value2))
-                        System.Console.WriteLine(string.Format("{0} UPS on battery: {1:0.00} hours, {2} cycles", moduleName, value, value2));
+                        Console.WriteLine(string.Format("{0} UPS on battery: {1:0.00} hours, {2} cycles", moduleName, value, value2));
                 }
 
                 // module fan statistics
@@ -60,7 +59,7 @@ namespace VALVINOR.Raldaren
                     {
                         uint value2;
                         if (NativeMethods.RaldarenGetModuleFanValue(ModuleFanValue.Event, mn, fan, out value2))
-                            System.Console.WriteLine(string.Format("Module {0} fan {1} on: {2:0.00} hours, {3} cycles", (byte)mn, fan, value, value2));
+                            Console.WriteLine(string.Format("Module {0} fan {1} on: {2:0.00} hours, {3} cycles", (byte)mn, fan, value, value2));
                     }
                 }
             }
@@ -90,14 +89,14 @@ namespace VALVINOR.Raldaren
                         // A panel line needs both the time and the event count; if either call
                         // fails, nothing is printed.
                         if (NativeMethods.RaldarenGetStatisticsValue(StatisticsValue.PanelOnEvents, out value2))
-                            System.Console.WriteLine(string.Format("Panel {0} power-on: {1} hours, {2} cycles", panel, value, value2));
+                            Console.WriteLine(string.Format("Panel {0} power-on: {1} hours, {2} cycles", panel, value, value2));
                     }
 
                     // panel backlight-on
                     if (NativeMethods.RaldarenGetStatisticsValue(StatisticsValue.BacklightOnTime, out value))
                     {
                         if (NativeMethods.RaldarenGetStatisticsValue(StatisticsValue.BacklightOnEvents, out value2))
-                            System.Console.WriteLine(string.Format("Panel {0} backlight-on: {1} hours, {2} cycles", panel, value, value2));
+                            Console.WriteLine(string.Format("Panel {0} backlight-on: {1} hours, {2} cycles", panel, value, value2));
                     }
                 }
 
@@ -120,7 +119,7 @@ namespace VALVINOR.Raldaren
                         // Panel modules print power-on only with a cycle count, unlike device
                         // modules, which also print hours alone.
                         if (NativeMethods.RaldarenGetPanelModuleStatisticsValue(ModuleStatisticsValue.Event, panel, mn, 0, out value2))
-                            System.Console.WriteLine(string.Format("{0} power-on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
+                            Console.WriteLine(string.Format("{0} power-on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
                     }
 
                     // module backlight
@@ -128,7 +127,7 @@ namespace VALVINOR.Raldaren
                     {
                         uint value2;
                         if (NativeMethods.RaldarenGetPanelModuleStatisticsValue(ModuleStatisticsValue.Event, panel, mn, 1, out value2))
-                            System.Console.WriteLine(string.Format("{0} backlight-on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
+                            Console.WriteLine(string.Format("{0} backlight-on: {1:0.00} hours, {2} cycles", moduleName, value, value2));
                     }
                 }
             }

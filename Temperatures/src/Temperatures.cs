@@ -1,5 +1,4 @@
 using System;
-using VALVINOR.Raldaren;
 using VALVINOR.Raldaren.Interop;
 
 namespace VALVINOR.Raldaren {

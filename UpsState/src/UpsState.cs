@@ -1,4 +1,3 @@
-using VALVINOR.Raldaren;
 using VALVINOR.Raldaren.Interop;
 using System;
 using System.Runtime.InteropServices;
