@@ -211,15 +211,12 @@ namespace VALVINOR.Raldaren.Interop
 
     public enum HardwareValue
     {
-        Ups = 0,
-        IsUpsPresent = Ups,
-        RaldarenConfigupsIntegrated = Ups,
+        IsUpsPresent = 0,
         IsUpsConnected = 1,
         StatusFlags = 2,
         BatteryVoltage = 3,
         BatteryCurrent = 4,
         CmosBatteryState = 5,
-        CMOSBattery = CmosBatteryState,
         Present = 6,
         Linked = 7,
         FanSpeed = 8,
@@ -304,13 +301,10 @@ namespace VALVINOR.Raldaren.Interop
     public enum ModuleFactoryValue
     {
         DeviceId = 0,
-        CompatId = 1,
-        CompatibilityId = CompatId,
+        CompatibilityId = 1,
         VendorId = 2,
-        Hardware = 3,
-        HWRevision = Hardware,
-        Serial = 4,
-        SerialNumber = Serial,
+        HWRevision = 3,
+        SerialNumber = 4,
         ModelNumber = 5,
         ParentDeviceId = 6,
         ParentCompatId = 7,

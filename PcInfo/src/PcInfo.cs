@@ -38,7 +38,7 @@ namespace VALVINOR.Raldaren
 
             ushort compatId;
             // A ushort is printed as four hex digits, so 4660 shows as "1234h (4660)".
-            if (NativeMethods.RaldarenGetModuleFactoryValue(ModuleFactoryValue.CompatId,
+            if (NativeMethods.RaldarenGetModuleFactoryValue(ModuleFactoryValue.CompatibilityId,
                 (ModuleNumber)inputModNum, 0, out compatId))
             {
                 Console.WriteLine(String.Format("Compat.ID: {0:X4}h ({1})", compatId, compatId));
@@ -61,7 +61,7 @@ namespace VALVINOR.Raldaren
 
             string hwrev;
             // Text values are printed as returned, with no formatting.
-            if (NativeMethods.RaldarenGetModuleFactoryValue(ModuleFactoryValue.Hardware,
+            if (NativeMethods.RaldarenGetModuleFactoryValue(ModuleFactoryValue.HWRevision,
                 (ModuleNumber)inputModNum, 0, out hwrev))
             {
                 Console.WriteLine(String.Format("HW revision: {0}", hwrev));
@@ -72,7 +72,7 @@ namespace VALVINOR.Raldaren
             }
 
             string serNum;
-            if (NativeMethods.RaldarenGetModuleFactoryValue(ModuleFactoryValue.Serial,
+            if (NativeMethods.RaldarenGetModuleFactoryValue(ModuleFactoryValue.SerialNumber,
                 (ModuleNumber)inputModNum, 0, out serNum))
             {
                 Console.WriteLine(String.Format("Serial number: {0}", serNum));

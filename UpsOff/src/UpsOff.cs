@@ -11,7 +11,7 @@ namespace VALVINOR.Raldaren
             bool Value = false;
             // The UPS counts as present only when the call succeeds and reports true; a failed
             // query is treated as missing hardware and exits with 1.
-            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.Ups, ref Value) || !Value)
+            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref Value) || !Value)
             {
                 Console.WriteLine("UPS does not exist.");
                 return 1;

@@ -116,7 +116,7 @@ namespace VALVINOR.Raldaren
             bool ok = false;
 
             // Check if UPS is present before doing anything
-            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.RaldarenConfigupsIntegrated, ref ok) || !ok)
+            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref ok) || !ok)
             {
                 Console.WriteLine("UPS does not exist");
                 return 1;

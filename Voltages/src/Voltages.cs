@@ -25,7 +25,7 @@ namespace VALVINOR.Raldaren
 
             CmosBatteryState batState = default(CmosBatteryState);
             // The value passed by ref prints as its CmosBatteryState enum name.
-            if (NativeMethods.RaldarenGetHardwareValue(HardwareValue.CMOSBattery, ref batState))
+            if (NativeMethods.RaldarenGetHardwareValue(HardwareValue.CmosBatteryState, ref batState))
                 Console.WriteLine(String.Format("Battery state: {0}", batState));
             else
                 Console.WriteLine("ERROR: {0} can't get battery state", Marshal.GetLastWin32Error());
