@@ -82,11 +82,11 @@ namespace VALVINOR.Raldaren
                 Console.WriteLine(String.Format("ERROR: Can't get serial number (error {0})", Marshal.GetLastWin32Error()));
             }
 
-            string modNum;
+            string modelNumber;
             if (NativeMethods.RaldarenGetModuleFactoryValue(ModuleFactoryValue.ModelNumber,
-                (ModuleNumber)inputModNum, 0, out modNum))
+                (ModuleNumber)inputModNum, 0, out modelNumber))
             {
-                Console.WriteLine(String.Format("Model number: {0}", modNum));
+                Console.WriteLine(String.Format("Model number: {0}", modelNumber));
             }
             else
             {

@@ -8,14 +8,13 @@ namespace VALVINOR.Raldaren
     {
         private static int Main()
         {
-            var error = 0;
+            var relayRead = 0;
 
             var if1RelayValue = default(bool);
             if (NativeMethods.RaldarenGetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If1, 0, ref if1RelayValue)) {
                 Console.WriteLine("Relay state IF1: " + (if1RelayValue ? "True" : "False"));
-                // error is set on a successful read, so it means "at least one relay read"; it
-                // stays 0 only when both reads fail.
-                error = 1;
+                // relayRead is set on a successful read; it stays 0 only when both reads fail.
+                relayRead = 1;
             } else {
                 // GetLastWin32Error reports the native error only if the interop declaration sets
                 // SetLastError.
@@ -25,14 +24,14 @@ namespace VALVINOR.Raldaren
             var if2RelayValue = default(bool);
             if (NativeMethods.RaldarenGetModuleHardwareValue(ModuleHardwareValue.Relais, ModuleNumber.If2, 0, ref if2RelayValue)) {
                 Console.WriteLine("Relay state IF2: " + (if2RelayValue ? "True" : "False"));
-                error = 1;
+                relayRead = 1;
             } else {
                 Console.WriteLine("ERROR: can't get IF2 relay state (error {0})", Marshal.GetLastWin32Error());
             }
 
             // Exits with 1 only when neither relay could be read; one readable relay is enough to
             // continue.
-            if (error == 0) {
+            if (relayRead == 0) {
                 return 1;
             }
 

@@ -8,10 +8,10 @@ namespace VALVINOR.Raldaren
     {
         static int Main()
         {
-            bool Value = false;
+            bool upsPresent = false;
             // The UPS counts as present only when the call succeeds and reports true; a failed
             // query is treated as missing hardware and exits with 1.
-            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref Value) || !Value)
+            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref upsPresent) || !upsPresent)
             {
                 Console.WriteLine("UPS does not exist.");
                 return 1;

@@ -13,10 +13,10 @@ namespace VALVINOR.Raldaren
     {
         private static int Main()
         {
-            bool flag = false;
+            bool upsPresent = false;
             // A failed query and a false result both count as "no UPS", and the tool exits with 1
             // before waiting for any key.
-            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref flag) || !flag)
+            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref upsPresent) || !upsPresent)
             {
                 Console.WriteLine("UPS does not exist");
                 return 1;

@@ -113,10 +113,10 @@ namespace VALVINOR.Raldaren
 
         static int Main(string[] args)
         {
-            bool ok = false;
+            bool upsPresent = false;
 
             // Check if UPS is present before doing anything
-            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref ok) || !ok)
+            if (!NativeMethods.RaldarenGetHardwareValue(HardwareValue.IsUpsPresent, ref upsPresent) || !upsPresent)
             {
                 Console.WriteLine("UPS does not exist");
                 return 1;
