@@ -65,7 +65,7 @@ namespace VALVINOR.Raldaren
                 Console.WriteLine("ERROR: invalid value");
                 return 1;
             }
-            Auto = (n == 0 ? false : true);
+            Auto = n != 0;
 
             // In auto mode no value is asked for, so EqualizerValue still holds the value read
             // from the panel and is passed back unchanged.

@@ -33,7 +33,7 @@ namespace VALVINOR.Raldaren
                 Console.WriteLine($"ERROR: can't set lock time (error {Marshal.GetLastWin32Error()})");
 
             // Get panel number
-            Console.WriteLine($"Enter panel number(0 to {15}): ");
+            Console.WriteLine("Enter panel number(0 to 15): ");
             byte panel;
             // byte cannot hold a negative value, so the panel < 0 test never fires; only values 16
             // to 255 fail the range check here, and non-numeric input, empty input or values above

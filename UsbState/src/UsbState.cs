@@ -55,9 +55,9 @@ namespace VALVINOR.Raldaren
             // Passing true keeps the pressed key from being echoed, and the loop ends only on 'q'.
             while ((keyValue = Console.ReadKey(true).Key) != ConsoleKey.Q)
             {
-                // Only the top-row digit keys count: ConsoleKey.D0 to D4 are 48 to 52. Numpad
+                // Only the top-row digit keys count, ConsoleKey.D0 to D4. Numpad
                 // digits have other codes and are rejected.
-                if (keyValue != ConsoleKey.A && ((int)keyValue < 48 || (int)keyValue > 52))
+                if (keyValue != ConsoleKey.A && (keyValue < ConsoleKey.D0 || keyValue > ConsoleKey.D4))
                 {
                     Console.WriteLine("ERROR: Invalid value");
                     continue;
@@ -84,8 +84,8 @@ namespace VALVINOR.Raldaren
                     }
                     continue;
                 }
-                // The digit key code minus 48 gives the port, for example D3 (51) gives index 3.
-                usbIndex = (int)keyValue - 48;
+                // The digit key less D0 gives the port, for example D3 gives index 3.
+                usbIndex = keyValue - ConsoleKey.D0;
 
                 // Reverse USB state
                 usbState[usbIndex] = !usbState[usbIndex];

@@ -10,7 +10,7 @@ namespace VALVINOR.Raldaren
         {
             // Names come back through out; the panel calls take the version by ref, so it is
             // pre-filled with NUL characters to give a buffer of fixed length 5.
-            var name = new string('\0', 256);
+            string name;
             var fpgaVersion = new string('\0', 5);
 
             var moduleNumbers = Enum.GetValues(typeof(ModuleNumber));
